@@ -58,6 +58,6 @@ stop() {
 case "${1:-}" in
   start) start ;;
   stop) stop ;;
-  test) start && trap stop EXIT && SERVICE_URL=$URL PRICE_URL=$PRICE_URL dotnet test --no-build ;;
+  test) trap stop EXIT; start; SERVICE_URL=$URL dotnet test --no-build ;;
   *) echo "usage: $0 start | stop | test" >&2; exit 2 ;;
 esac

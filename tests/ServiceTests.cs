@@ -13,6 +13,8 @@ public class ServiceTests
     static readonly XDocument Config = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Web.config"));
     static readonly byte[] Key = Encoding.UTF8.GetBytes(Setting("_ENKEY"));
     static readonly HttpClient Http = new();
+    static readonly string Database = Regex.Match(Config.Descendants("add").First(a => (string?)a.Attribute("name") == "NoMoreAdsEntities")
+        .Attribute("connectionString")!.Value, "provider connection string=\"([^\"]*)\"").Groups[1].Value;
     const string Mac = "AA-BB-CC-DD-EE-01";
 
     static string Setting(string key) =>
@@ -64,9 +66,7 @@ public class ServiceTests
 
     static object? Scalar(string sql, object value)
     {
-        var connection = Regex.Match(Config.Descendants("add").First(a => (string?)a.Attribute("name") == "NoMoreAdsEntities")
-            .Attribute("connectionString")!.Value, "provider connection string=\"([^\"]*)\"").Groups[1].Value;
-        using var db = new NpgsqlConnection(connection);
+        using var db = new NpgsqlConnection(Database);
         db.Open();
         using var command = new NpgsqlCommand(sql, db);
         command.Parameters.AddWithValue("value", value);

@@ -36,19 +36,15 @@ public class CryptographyHelper
             using (CryptoStream csEncrypt = new CryptoStream(destStream, encryptor, CryptoStreamMode.Write))
             {
                 int bytesRead = 0;
-                int totalByteRead = 0;
                 int encryptedByteCount = cipher.BlockSize / 8;
                 byte[] buffer = new byte[encryptedByteCount];
-                int bytesToAllocate = 0;
 
                 using (MemoryStream srcStream = new MemoryStream(Encoding.UTF8.GetBytes(plainText)))
                 {
                     do
                     {
                         bytesRead = srcStream.Read(buffer, 0, encryptedByteCount);
-                        totalByteRead += bytesRead;
                         csEncrypt.Write(buffer, 0, bytesRead);
-                        bytesToAllocate += encryptedByteCount;
 
                     } while (bytesRead > 0);
 
@@ -86,7 +82,6 @@ public class CryptographyHelper
             using (MemoryStream destStream = new MemoryStream())
             {
                 int bytesRead = 0;
-                int totalByteRead = 0;
                 int encryptedByteCount = cipher.BlockSize / 8;
                 byte[] buffer = new byte[encryptedByteCount];
 
@@ -95,7 +90,6 @@ public class CryptographyHelper
                     do
                     {
                         bytesRead = srcStream.Read(buffer, 0, encryptedByteCount);
-                        totalByteRead += bytesRead;
 
                         csDecrypt.Write(buffer, 0, bytesRead);
                     } while (bytesRead > 0);

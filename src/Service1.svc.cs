@@ -29,16 +29,12 @@ namespace WcfNoMoreAds
         public cRetEncDetails getDetails(oEncrypt oData)
         {
             oParams oPrm = null;
-            string rText = string.Empty;
-            user db = null;
             cLog oLog = new cLog();
             cRetUserDetails oResult = null;
             CryptographyHelper cHelper = null;
 
             try
             {
-                oPrm = new oParams();
-                db = new user();
                 oResult = new cRetUserDetails();
                 cHelper = new CryptographyHelper(_key, _key);
                 string jsonData = cHelper.DecryptText(oData.jData);
@@ -78,12 +74,12 @@ namespace WcfNoMoreAds
                     {
                         oResult.RespDetail = "Successful";
                         oResult.RespEnum = Convert.ToInt32(ResultCodes.SUCCESS);
-                        oPrm.userid = Convert.ToInt32(oMod[0].userid);
-                        oResult.email = Convert.ToString(oMod[0].email);
-                        oResult.mac_address = Convert.ToString(oMod[0].mac_address);
+                        oPrm.userid = oMod[0].userid;
+                        oResult.email = oMod[0].email;
+                        oResult.mac_address = oMod[0].mac_address;
                         oResult.dtAddDate = UnixTimeNow(Convert.ToDateTime(oMod[0].add_date));
                         oResult.adddate = Convert.ToDateTime(oMod[0].add_date).ToString("yyyy-MM-dd h:mm:ss tt");
-                        oResult.userid = Convert.ToInt32(oMod[0].userid);
+                        oResult.userid = oMod[0].userid;
 
                         var oMod1 = ent.payment_details.OrderByDescending(d => d.paymentid).Where(d => d.userid == oPrm.userid).FirstOrDefault();
                         if (oMod1 != null)
@@ -118,7 +114,7 @@ namespace WcfNoMoreAds
             }
             finally
             {
-                oLog = null; oPrm = null; db = null;
+                oLog = null; oPrm = null;
             }
         }
         #endregion
@@ -157,7 +153,7 @@ namespace WcfNoMoreAds
                         var oUser = (from d in ent.users where d.email == oPrm.CustomerEmail && d.mac_address == oPrm.mac_address select d).FirstOrDefault();
                         if (oUser != null)
                         {
-                            oPrm.userid = Convert.ToInt32(oUser.userid);
+                            oPrm.userid = oUser.userid;
                         }
                         else
                         {
@@ -177,7 +173,7 @@ namespace WcfNoMoreAds
                             db.mac_address = oPrm.mac_address;
                             db.isactive = 1;
                             db.add_date = DateTime.UtcNow;
-                            db.countryid = Convert.ToInt32(countryid);
+                            db.countryid = countryid;
                             ent.users.Add(db);
                             ent.SaveChanges();
                             oPrm.userid = db.userid;
@@ -277,14 +273,12 @@ namespace WcfNoMoreAds
         {
             cRetEncDetails oResult = new cRetEncDetails();
             CryptographyHelper cHelper = new CryptographyHelper(_key, _key);
-            string retString = null;
             cLog oLog = new cLog();
 
             try
             {
                 oLog.WriteLogFile(string.Format("{0} \t {1}:encryptReturnOutput(): Response: {2}", DateTime.Now, this, JsonConvert.SerializeObject(oReturn)));
-                retString = JsonConvert.SerializeObject(oReturn);
-                oResult.resData = cHelper.EncryptText(retString);
+                oResult.resData = cHelper.EncryptText(JsonConvert.SerializeObject(oReturn));
                 return oResult;
             }
             catch (Exception ex)

@@ -17,7 +17,7 @@ namespace ralmeRo
         /// </summary>
         public cLog()
         {
-            sLogDirPath = Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["LogDirPath"]);
+            sLogDirPath = ConfigurationManager.AppSettings["LogDirPath"];
         }
 
         /// <summary>

@@ -9,13 +9,13 @@ public class CryptographyHelper
     //The block size of the encryption algorithm in bits.
     //We divide this by 8 within the code below to get the equivalent number of bytes.
     private string _key;
-    private string _salt;
+    private string _iv;
     private int _blockSize = 128;
 
-    public CryptographyHelper(string key, string salt)
+    public CryptographyHelper(string key, string iv)
     {
         _key = key;
-        _salt = salt;
+        _iv = iv;
     }
     /// <summary>
     /// Encrypts the plain text.
@@ -115,7 +115,7 @@ public class CryptographyHelper
             BlockSize = _blockSize,
             Mode = CipherMode.CBC,
             Key = Encoding.UTF8.GetBytes(_key),
-            IV = Encoding.UTF8.GetBytes(_salt)
+            IV = Encoding.UTF8.GetBytes(_iv)
         };
     }
 

@@ -77,7 +77,7 @@ namespace WcfNoMoreAds
                         oPrm.userid = oMod[0].userid;
                         oResult.email = oMod[0].email;
                         oResult.mac_address = oMod[0].mac_address;
-                        oResult.dtAddDate = UnixTimeNow(Convert.ToDateTime(oMod[0].add_date));
+                        oResult.dtAddDate = ToUnixTime(Convert.ToDateTime(oMod[0].add_date));
                         oResult.adddate = Convert.ToDateTime(oMod[0].add_date).ToString("yyyy-MM-dd h:mm:ss tt");
                         oResult.userid = oMod[0].userid;
 
@@ -123,7 +123,7 @@ namespace WcfNoMoreAds
 
         public cRetUserDetails paymentDetails(oParamsPayment oPrm)
         {
-            user db = null;
+            user oNewUser = null;
             cLog oLog = new cLog();
             cRetUserDetails oResult = null;
             payment_details oMod = null;
@@ -131,7 +131,7 @@ namespace WcfNoMoreAds
             try
             {
                 oMod = new payment_details();
-                db = new user();
+                oNewUser = new user();
                 oResult = new cRetUserDetails();
                 oResult.RespEnum = Convert.ToInt32(ResultCodes.BAD_REQUEST);
                 oResult.RespDetail = ResultCodes.BAD_REQUEST.ToString();
@@ -169,14 +169,14 @@ namespace WcfNoMoreAds
                                     countryid = oList[0].countryid;
                                 }
                             }
-                            db.email = oPrm.CustomerEmail;
-                            db.mac_address = oPrm.mac_address;
-                            db.isactive = 1;
-                            db.add_date = DateTime.UtcNow;
-                            db.countryid = countryid;
-                            ent.users.Add(db);
+                            oNewUser.email = oPrm.CustomerEmail;
+                            oNewUser.mac_address = oPrm.mac_address;
+                            oNewUser.isactive = 1;
+                            oNewUser.add_date = DateTime.UtcNow;
+                            oNewUser.countryid = countryid;
+                            ent.users.Add(oNewUser);
                             ent.SaveChanges();
-                            oPrm.userid = db.userid;
+                            oPrm.userid = oNewUser.userid;
                         }
                     }
 
@@ -261,7 +261,7 @@ namespace WcfNoMoreAds
             }
             finally
             {
-                oLog = null; oPrm = null; db = null; oMod = null;
+                oLog = null; oPrm = null; oNewUser = null; oMod = null;
             }
 
         }
@@ -296,7 +296,7 @@ namespace WcfNoMoreAds
 
         #region Y_2021_3_22 Converting a datetime to Unixtime
         //covert a datatime to unix time
-        public long UnixTimeNow(DateTime dt)
+        public long ToUnixTime(DateTime dt)
         {
             cLog oLog = new cLog();
             try
@@ -306,7 +306,7 @@ namespace WcfNoMoreAds
             }
             catch (Exception ex)
             {
-                oLog.WriteLogFile(string.Format("UnixTimeNow()| error{0}", ex.ToString()));
+                oLog.WriteLogFile(string.Format("ToUnixTime()| error{0}", ex.ToString()));
                 return 0;
             }
         }
